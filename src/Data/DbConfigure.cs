@@ -54,7 +54,7 @@ namespace Data
                 throw new ArgumentException(string.Format("ListOfRows cannot be empty when process type = {0} and target type = {1}", process.ToString(), target.ToString()));
 
             if (listOfRows == null)
-                return false;
+                return DataService.HatasizKos(process == DbcProcessType.Alter ? manuelQuery : string.Format("{0} {1} {2}", process, target, name));
 
             foreach (var aa in listOfRows.Select((value, i) => new { i, value }))
             {
@@ -85,6 +85,7 @@ namespace Data
                                 break;
 
                             case DbcColProcess.DeleteColumn:
+                                query = string.Format(@"{0} {1} {2} DROP COLUMN {3} , ", process.ToString(), target.ToString(), name, aa.value.FieldName);
                                 break;
                         }
                     }
@@ -118,6 +119,8 @@ namespace Data
                 // Modify Columns
                 else
                 {
+                    if (aa.i == 0)
+                        query = string.Format("{0} {1} {2} ALTER COLUMN", process.ToString(), target.ToString(), name);
                     if (aa.value.DataType == SqlDbType.NVarChar)
                         query += string.Format(" \n {0} {1} ({2}) {3} {4} , ", aa.value.FieldName, aa.value.DataType, dataSize, aa.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", aa.value.OtherProperties);
                     else
@@ -125,9 +128,8 @@ namespace Data
 
                     if (aa.i == listOfRows.Count - 1)
                     {
-                        if (query[query.Length - 1] == ',')
-                            query = query.Substring(0, query.Length - 1);
-                        query += ")";
+                        if (query[query.Length - 2] == ',')
+                            query = query.Substring(0, query.Length - 2);
                     }
                 }
 

@@ -239,6 +239,9 @@ namespace Data
 
         static void Run(BinaryWriter w, MySqlConnection db, string sql, List<KeyValuePair<string, object>> args)
         {
+            sql = Regex.Replace(sql, @"NVarChar\s*\(MAX\)", "LONGTEXT", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bALTER COLUMN\b", "MODIFY COLUMN", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"\bDROP COLUMN\s+\w+(\s*,\s*\w+)+\s*$", m => Regex.Replace(m.Value, @"\s*,\s*", ", DROP COLUMN "), RegexOptions.IgnoreCase);
             using (var command = new MySqlCommand(sql, db))
             {
                 foreach (var a in args)
