@@ -64,9 +64,6 @@ namespace Data
                         Send(stream, ((MemoryStream)w.BaseStream).ToArray());
                     }
                 }
-                catch (EndOfStreamException)
-                {
-                }
                 catch (IOException)
                 {
                 }
@@ -253,15 +250,15 @@ namespace Data
                         if (reader.FieldCount == 0)
                             continue;
                         var schema = reader.GetColumnSchema();
-                        var types = new Type[reader.FieldCount];
+                        var infos = new byte[reader.FieldCount][];
                         w.Write((byte)0x81);
-                        w.Write((ushort)types.Length);
-                        for (var i = 0; i < types.Length; i++)
+                        w.Write((ushort)infos.Length);
+                        for (var i = 0; i < infos.Length; i++)
                         {
-                            types[i] = reader.GetFieldType(i);
+                            infos[i] = TypeInfo(reader.GetFieldType(i), schema[i].NumericScale ?? 0);
                             w.Write(0);
                             w.Write((ushort)0x0009);
-                            w.Write(TypeInfo(types[i], schema[i].NumericScale ?? 0));
+                            w.Write(infos[i]);
                             w.Write((byte)reader.GetName(i).Length);
                             w.Write(Encoding.Unicode.GetBytes(reader.GetName(i)));
                         }
@@ -270,8 +267,8 @@ namespace Data
                         while (reader.Read())
                         {
                             w.Write((byte)0xD1);
-                            for (var i = 0; i < types.Length; i++)
-                                WriteValue(w, types[i], reader.GetValue(i), schema[i].NumericScale ?? 0);
+                            for (var i = 0; i < infos.Length; i++)
+                                WriteValue(w, infos[i], reader.GetValue(i));
                             rows++;
                         }
 
@@ -304,9 +301,8 @@ namespace Data
             return new byte[] { 0xE7, 0xFF, 0xFF }.Concat(Collation).ToArray();
         }
 
-        static void WriteValue(BinaryWriter w, Type type, object value, int scale)
+        static void WriteValue(BinaryWriter w, byte[] info, object value)
         {
-            var info = TypeInfo(type, scale);
             if (value == DBNull.Value)
             {
                 if (info[1] == 0xFF)
@@ -348,7 +344,7 @@ namespace Data
             else
             {
                 var number = (decimal)value;
-                var bits = decimal.GetBits(decimal.Truncate(Math.Abs(number) * (decimal)Math.Pow(10, scale)));
+                var bits = decimal.GetBits(decimal.Truncate(Math.Abs(number) * (decimal)Math.Pow(10, info[3])));
                 w.Write((byte)(number < 0 ? 0 : 1));
                 w.Write(bits[0]);
                 w.Write(bits[1]);
