@@ -348,6 +348,8 @@ namespace Data
                 connection.Close();
                 return false;
             }
+            myCommand.Dispose();
+            connection.Close();
             return false;
         }
 
@@ -378,6 +380,8 @@ namespace Data
                 connection.Close();
                 return false;
             }
+            myCommand.Dispose();
+            connection.Close();
             return false;
         }
 
@@ -388,9 +392,9 @@ namespace Data
             {
                 connection.Open();
             }
-            catch
+            catch (Exception exe)
             {
-                return string.Empty;
+                return exe.Message;
             }
             var myCommand = new SqlCommand(sorgu, connection) { CommandTimeout = 0 };
             try
@@ -407,6 +411,8 @@ namespace Data
                 connection.Close();
                 return exe.Message;
             }
+            myCommand.Dispose();
+            connection.Close();
             return string.Empty;
         }
 
@@ -418,9 +424,9 @@ namespace Data
             {
                 connection.Open();
             }
-            catch
+            catch (Exception exe)
             {
-                return string.Empty;
+                return exe.Message;
             }
             var myCommand = new SqlCommand(sorgu, connection) { CommandTimeout = 0 };
             try
@@ -437,6 +443,8 @@ namespace Data
                 connection.Close();
                 return exe.Message;
             }
+            myCommand.Dispose();
+            connection.Close();
             return string.Empty;
         }
 

@@ -48,7 +48,7 @@ namespace Data
 
             if (manuelQuery == null && process == DbcProcessType.Alter && target == DbcTargetType.Database)
                 throw new ArgumentException(string.Format("Manuel query cannot be empty when process type = {0} and target type = {1}", process, target));
-            if (columnProcess == DbcColProcess.AddColumn && process == DbcProcessType.Alter && target == DbcTargetType.Table)
+            if (!Enum.IsDefined(typeof(DbcColProcess), columnProcess) && process == DbcProcessType.Alter && target == DbcTargetType.Table)
                 throw new ArgumentException(string.Format("ColumnProcess cannot be empty when process type = {0} and target type = {1}", process.ToString(), target.ToString()));
             if (listOfRows == null && process != DbcProcessType.Drop && target == DbcTargetType.Table)
                 throw new ArgumentException(string.Format("ListOfRows cannot be empty when process type = {0} and target type = {1}", process.ToString(), target.ToString()));
@@ -76,8 +76,8 @@ namespace Data
                         switch (columnProcess)
                         {
                             case DbcColProcess.AddColumn:
-                                addCol = string.Empty;
-                                query = string.Format(@"{0} {1} {2} {3} (", process.ToString(), target.ToString(), name, addCol);
+                                addCol = process == DbcProcessType.Alter ? "ADD" : "(";
+                                query = string.Format(@"{0} {1} {2} {3}", process.ToString(), target.ToString(), name, addCol);
                                 if (aa.value.DataType == SqlDbType.NVarChar)
                                     query += string.Format(@"  {0} {1}({2}) {3} {4} , ", aa.value.FieldName, aa.value.DataType, dataSize, aa.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", aa.value.OtherProperties);
                                 else
@@ -112,23 +112,22 @@ namespace Data
                         if (query[query.Length - 2] == ',')
                             query = query.Substring(0, query.Length - 2);
 
-                        if (columnProcess == DbcColProcess.AddColumn)
+                        if (columnProcess == DbcColProcess.AddColumn && process != DbcProcessType.Alter)
                             query += ")";
                     }
                 }
                 // Modify Columns
                 else
                 {
-                    if (aa.i == 0)
-                        query = string.Format("{0} {1} {2} ALTER COLUMN", process.ToString(), target.ToString(), name);
+                    query += string.Format("{0} {1} {2} ALTER COLUMN", process.ToString(), target.ToString(), name);
                     if (aa.value.DataType == SqlDbType.NVarChar)
-                        query += string.Format(" \n {0} {1} ({2}) {3} {4} , ", aa.value.FieldName, aa.value.DataType, dataSize, aa.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", aa.value.OtherProperties);
+                        query += string.Format(" \n {0} {1} ({2}) {3} {4} ; ", aa.value.FieldName, aa.value.DataType, dataSize, aa.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", aa.value.OtherProperties);
                     else
-                        query += string.Format(" \n {0} {1} {2} {3} , ", aa.value.FieldName, aa.value.DataType, aa.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", aa.value.OtherProperties);
+                        query += string.Format(" \n {0} {1} {2} {3} ; ", aa.value.FieldName, aa.value.DataType, aa.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", aa.value.OtherProperties);
 
                     if (aa.i == listOfRows.Count - 1)
                     {
-                        if (query[query.Length - 2] == ',')
+                        if (query[query.Length - 2] == ';')
                             query = query.Substring(0, query.Length - 2);
                     }
                 }

@@ -238,6 +238,7 @@ namespace Data
         {
             sql = Regex.Replace(sql, @"NVarChar\s*\(MAX\)", "LONGTEXT", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bALTER COLUMN\b", "MODIFY COLUMN", RegexOptions.IgnoreCase);
+            sql = Regex.Replace(sql, @"^(\s*ALTER\s+TABLE\s+\w+\s+ADD\s+)([^(].*,.*)$", "$1($2)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
             sql = Regex.Replace(sql, @"\bDROP COLUMN\s+\w+(\s*,\s*\w+)+\s*$", m => Regex.Replace(m.Value, @"\s*,\s*", ", DROP COLUMN "), RegexOptions.IgnoreCase);
             using (var command = new MySqlCommand(sql, db))
             {

@@ -97,6 +97,15 @@ namespace Data
             Assert.False(DataService.HatasizKos("ALTER TABLE Nowhere ADD Town INT"));
             Assert.True(DataService.sqlKos("DELETE FROM Run WHERE Age < 20"));
             Assert.False(DataService.sqlKos("DELETE FROM Nowhere"));
+
+            var onePool = DataService.ConnectionString + ";Max Pool Size=1;Connect Timeout=2";
+            var previous = DataService.ConnectionString;
+            DataService.ConnectionString = onePool;
+            var noneDeleted = DataService.sqlKos("DELETE FROM Run WHERE Age > 99");
+            DataService.ConnectionString = previous;
+            Assert.False(noneDeleted);
+            Assert.False(DataService.sqlKos("DELETE FROM Run WHERE Age > 99", onePool));
+            Assert.True(DataService.sqlKos("DELETE FROM Run WHERE Age > 30", onePool));
         }
 
         [Fact]
@@ -106,6 +115,19 @@ namespace Data
 
             Assert.Equal("", DataService.sqlKosString("UPDATE Messages SET Age = 1"));
             Assert.Contains("Nowhere", DataService.sqlKosString("UPDATE Nowhere SET Age = 1"));
+
+            var onePool = DataService.ConnectionString + ";Max Pool Size=1;Connect Timeout=2";
+            var previous = DataService.ConnectionString;
+            DataService.ConnectionString = onePool;
+            var unchanged = DataService.sqlKosString("UPDATE Messages SET Age = 2 WHERE Age > 99");
+            DataService.ConnectionString = server.Server + ";Password=wrong";
+            var refused = DataService.sqlKosString("UPDATE Messages SET Age = 2");
+            DataService.ConnectionString = previous;
+            Assert.Equal("", unchanged);
+            Assert.NotEqual("", refused);
+            Assert.Equal("", DataService.sqlKosString("UPDATE Messages SET Age = 2 WHERE Age > 99", onePool));
+            Assert.Equal("", DataService.sqlKosString("UPDATE Messages SET Age = 2", onePool));
+            Assert.NotEqual("", DataService.sqlKosString("UPDATE Messages SET Age = 2", server.Server + ";Password=wrong"));
         }
 
         [Fact]

@@ -27,13 +27,17 @@ namespace Data
             Assert.True(DbConfigure.ExecProcess(DbcProcessType.Create, DbcTargetType.Table, "Life", listOfRows: rows));
             Assert.Equal("Name varchar 50 NO, Age int  YES, Notes longtext 4294967295 YES", Columns("Life"));
 
-            var modified = new List<DbcRow> { new DbcRow { FieldName = "Name", DataType = SqlDbType.NVarChar, DataSize = 100 } };
-            Assert.True(DbConfigure.ExecProcess(DbcProcessType.Alter, DbcTargetType.Table, "Life", columnProcess: DbcColProcess.ModifyColumn, listOfRows: modified));
-            Assert.Equal("Name varchar 100 YES, Age int  YES, Notes longtext 4294967295 YES", Columns("Life"));
+            var added = new List<DbcRow> { new DbcRow { FieldName = "City", DataType = SqlDbType.NVarChar, DataSize = 30, IsNull = DbcDataNull.NotNull }, new DbcRow { FieldName = "Born", DataType = SqlDbType.Int } };
+            Assert.True(DbConfigure.ExecProcess(DbcProcessType.Alter, DbcTargetType.Table, "Life", listOfRows: added));
+            Assert.Equal("Name varchar 50 NO, Age int  YES, Notes longtext 4294967295 YES, City varchar 30 NO, Born int  YES", Columns("Life"));
 
-            var deleted = new List<DbcRow> { new DbcRow { FieldName = "Age" }, new DbcRow { FieldName = "Notes" } };
+            var modified = new List<DbcRow> { new DbcRow { FieldName = "Name", DataType = SqlDbType.NVarChar, DataSize = 100 }, new DbcRow { FieldName = "Age", DataType = SqlDbType.BigInt } };
+            Assert.True(DbConfigure.ExecProcess(DbcProcessType.Alter, DbcTargetType.Table, "Life", columnProcess: DbcColProcess.ModifyColumn, listOfRows: modified));
+            Assert.Equal("Name varchar 100 YES, Age bigint  YES, Notes longtext 4294967295 YES, City varchar 30 NO, Born int  YES", Columns("Life"));
+
+            var deleted = new List<DbcRow> { new DbcRow { FieldName = "Age" }, new DbcRow { FieldName = "Notes" }, new DbcRow { FieldName = "Born" } };
             Assert.True(DbConfigure.ExecProcess(DbcProcessType.Alter, DbcTargetType.Table, "Life", columnProcess: DbcColProcess.DeleteColumn, listOfRows: deleted));
-            Assert.Equal("Name varchar 100 YES", Columns("Life"));
+            Assert.Equal("Name varchar 100 YES, City varchar 30 NO", Columns("Life"));
 
             Assert.True(DbConfigure.ExecProcess(DbcProcessType.Drop, DbcTargetType.Table, "Life"));
             Assert.Equal("", Columns("Life"));

@@ -52,7 +52,7 @@ namespace Data
             var rows = new List<DbcRow> { new DbcRow { FieldName = "Name", DataType = SqlDbType.NVarChar } };
 
             Assert.Throws<ArgumentException>(() => DbConfigure.ExecProcess(DbcProcessType.Alter, DbcTargetType.Database, "Shop"));
-            Assert.Throws<ArgumentException>(() => DbConfigure.ExecProcess(DbcProcessType.Alter, DbcTargetType.Table, "People", listOfRows: rows));
+            Assert.Throws<ArgumentException>(() => DbConfigure.ExecProcess(DbcProcessType.Alter, DbcTargetType.Table, "People", columnProcess: (DbcColProcess)9, listOfRows: rows));
             Assert.Throws<ArgumentException>(() => DbConfigure.ExecProcess(DbcProcessType.Create, DbcTargetType.Table, "People"));
             Assert.Throws<ArgumentException>(() => DbConfigure.ExecProcess(DbcProcessType.Create, DbcTargetType.Table, "People", listOfRows: rows));
         }
