@@ -56,11 +56,11 @@ namespace Data
             if (listOfRows == null)
                 return DataService.HatasizKos(process == DbcProcessType.Alter ? manuelQuery : string.Format("{0} {1} {2}", process, target, name));
 
-            foreach (var aa in listOfRows.Select((value, i) => new { i, value }))
+            foreach (var row in listOfRows.Select((value, i) => new { i, value }))
             {
-                var dataSize = aa.value.DataSize == -1 ? "MAX" : aa.value.DataSize.ToString();
+                var dataSize = row.value.DataSize == -1 ? "MAX" : row.value.DataSize.ToString();
 
-                if (aa.value.DataType == SqlDbType.NVarChar && aa.value.DataSize == 0)
+                if (row.value.DataType == SqlDbType.NVarChar && row.value.DataSize == 0)
                     throw new ArgumentException("DataSize cannot be zero when datatype nvarchar.");
 
                 string addCol = string.Empty;
@@ -71,21 +71,21 @@ namespace Data
                 if (columnProcess != DbcColProcess.ModifyColumn) // addColumn and deleteColumn
                 {
                     // First Statement with Create Table Columns
-                    if (aa.i == 0)
+                    if (row.i == 0)
                     {
                         switch (columnProcess)
                         {
                             case DbcColProcess.AddColumn:
                                 addCol = process == DbcProcessType.Alter ? "ADD" : "(";
                                 query = string.Format(@"{0} {1} {2} {3}", process.ToString(), target.ToString(), name, addCol);
-                                if (aa.value.DataType == SqlDbType.NVarChar)
-                                    query += string.Format(@"  {0} {1}({2}) {3} {4} , ", aa.value.FieldName, aa.value.DataType, dataSize, aa.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", aa.value.OtherProperties);
+                                if (row.value.DataType == SqlDbType.NVarChar)
+                                    query += string.Format(@"  {0} {1}({2}) {3} {4} , ", row.value.FieldName, row.value.DataType, dataSize, row.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", row.value.OtherProperties);
                                 else
-                                    query += string.Format(@"  {0} {1} {2} {3} , ", aa.value.FieldName, aa.value.DataType, aa.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", aa.value.OtherProperties);
+                                    query += string.Format(@"  {0} {1} {2} {3} , ", row.value.FieldName, row.value.DataType, row.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", row.value.OtherProperties);
                                 break;
 
                             case DbcColProcess.DeleteColumn:
-                                query = string.Format(@"{0} {1} {2} DROP COLUMN {3} , ", process.ToString(), target.ToString(), name, aa.value.FieldName);
+                                query = string.Format(@"{0} {1} {2} DROP COLUMN {3} , ", process.ToString(), target.ToString(), name, row.value.FieldName);
                                 break;
                         }
                     }
@@ -95,19 +95,19 @@ namespace Data
                         switch (columnProcess)
                         {
                             case DbcColProcess.AddColumn:
-                                if (aa.value.DataType == SqlDbType.NVarChar)
-                                    query += string.Format(@"  {0} {1}({2}) {3} {4} , ", aa.value.FieldName, aa.value.DataType, dataSize, aa.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", aa.value.OtherProperties);
+                                if (row.value.DataType == SqlDbType.NVarChar)
+                                    query += string.Format(@"  {0} {1}({2}) {3} {4} , ", row.value.FieldName, row.value.DataType, dataSize, row.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", row.value.OtherProperties);
                                 else
-                                    query += string.Format(@"  {0} {1} {2} {3} , ", aa.value.FieldName, aa.value.DataType, aa.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", aa.value.OtherProperties);
+                                    query += string.Format(@"  {0} {1} {2} {3} , ", row.value.FieldName, row.value.DataType, row.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", row.value.OtherProperties);
                                 break;
 
                             case DbcColProcess.DeleteColumn:
-                                query += string.Format(@" {0} , ", aa.value.FieldName);
+                                query += string.Format(@" {0} , ", row.value.FieldName);
                                 break;
                         }
                     }
 
-                    if (aa.i == listOfRows.Count - 1)
+                    if (row.i == listOfRows.Count - 1)
                     {
                         if (query[query.Length - 2] == ',')
                             query = query.Substring(0, query.Length - 2);
@@ -120,12 +120,12 @@ namespace Data
                 else
                 {
                     query += string.Format("{0} {1} {2} ALTER COLUMN", process.ToString(), target.ToString(), name);
-                    if (aa.value.DataType == SqlDbType.NVarChar)
-                        query += string.Format(" \n {0} {1} ({2}) {3} {4} ; ", aa.value.FieldName, aa.value.DataType, dataSize, aa.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", aa.value.OtherProperties);
+                    if (row.value.DataType == SqlDbType.NVarChar)
+                        query += string.Format(" \n {0} {1} ({2}) {3} {4} ; ", row.value.FieldName, row.value.DataType, dataSize, row.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", row.value.OtherProperties);
                     else
-                        query += string.Format(" \n {0} {1} {2} {3} ; ", aa.value.FieldName, aa.value.DataType, aa.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", aa.value.OtherProperties);
+                        query += string.Format(" \n {0} {1} {2} {3} ; ", row.value.FieldName, row.value.DataType, row.value.IsNull == DbcDataNull.NotNull ? "NOT NULL" : "NULL", row.value.OtherProperties);
 
-                    if (aa.i == listOfRows.Count - 1)
+                    if (row.i == listOfRows.Count - 1)
                     {
                         if (query[query.Length - 2] == ';')
                             query = query.Substring(0, query.Length - 2);
