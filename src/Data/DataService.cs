@@ -45,7 +45,7 @@ namespace Data
                     sqlAdapter[i] = new SqlDataAdapter(query[i], cn);
                 }
 
-                for (int i = 0; i < (upperBound) + 1; i++)
+                for (int i = 0; i < upperBound + 1; i++)
                 {
                     sqlAdapter[i].SelectCommand.CommandTimeout = 0;
                     sqlAdapter[i].Fill(ds, "T" + i);
@@ -72,9 +72,7 @@ namespace Data
         public static DataTable ProcedureExec(string procedureName, SqlParameter[] parameters)
         {
             DataTable dt = new DataTable();
-            var cnStr = ConnectionString;
-
-            using (SqlConnection cn = new SqlConnection(cnStr))
+            using (SqlConnection cn = new SqlConnection(ConnectionString))
             {
                 SqlCommand command = new SqlCommand(procedureName, cn) { CommandType = CommandType.StoredProcedure };
                 command.Parameters.AddRange(parameters);
@@ -139,10 +137,9 @@ namespace Data
                 SqlCommand command = new SqlCommand(query, cn);
                 command.Connection.Open();
                 command.CommandTimeout = 99999999;
-                int aa = command.ExecuteNonQuery();
+                int affected = command.ExecuteNonQuery();
                 command.Connection.Close();
-                bool sonuc = aa > 0;
-                return sonuc;
+                return affected > 0;
             }
         }
 
@@ -464,8 +461,7 @@ namespace Data
         {
             try
             {
-                string tmp = dt.Rows[satir][sutun].ToString();
-                return Convert.ToInt32(tmp);
+                return Convert.ToInt32(dt.Rows[satir][sutun].ToString());
             }
             catch (Exception)
             {
@@ -477,8 +473,7 @@ namespace Data
         {
             try
             {
-                string tmp = dt.Rows[satir][sutun].ToString();
-                return Convert.ToDouble(tmp);
+                return Convert.ToDouble(dt.Rows[satir][sutun].ToString());
             }
             catch (Exception)
             {
@@ -488,8 +483,7 @@ namespace Data
 
         public static DataTable ListToDataTable<T>(IEnumerable<T> list)
         {
-            Type type = typeof(T);
-            var fields = type.GetFields();
+            var fields = typeof(T).GetFields();
 
             var dataTable = new DataTable();
             foreach (var field in fields)
@@ -514,8 +508,7 @@ namespace Data
         {
             string sqltxt = string.Format(" SELECT {1} FROM {0} WHERE {2} ", tablo, cikanAlan, filtre);
             var dt = RetrieveData(sqltxt);
-            string getirilen = dt.Rows.Count != 0 ? dt.Rows[0][0].ToString() : "";
-            return getirilen;
+            return dt.Rows.Count != 0 ? dt.Rows[0][0].ToString() : "";
         }
     }
 }
